@@ -177,6 +177,18 @@ namespace Agilent.SA.EMIReceiver
 		}//End of GrayoutKey
 
 		/// <summary>
+		/// A greyed detector key posts the measurement-running advisory, as the other meter keys do.
+		/// </summary>
+		private void OnDisabledClick(object sender, EventArgs e)
+		{
+			IMessageService msgService = InstrumentServiceProvider.GetService<IMessageService>();
+			if (msgService != null)
+			{
+				msgService.PostAdvisoryMsg(m_resources.GetMessage("EMIReceiver.MeasurementRunning"));
+			}
+		}
+
+		/// <summary>
 		/// Performs actions when the soft panel is clicked.
 		/// </summary>
 		/// <param name="sender">Specified the Soft panel raising the event.</param>

@@ -373,7 +373,7 @@ namespace Agilent.SA.EMIReceiver
             DependencyResolver.Add(new LISNPEDepInfo(DataDictionary));
             DependencyResolver.Add(new LISNHighPassDepInfo(DataDictionary));
 
-            DependencyResolver.Add(new RemeasStoppedDepInfo(DataDictionary["FSCan"] as DataDictionary));
+            DependencyResolver.Add(new Measurements.EMIReceiver.RemeasStoppedDepInfo(DataDictionary["FSCan"] as DataDictionary));
             DependencyResolver.Add(new PureSuperiorDepInfo(DataDictionary, "PerMHzState", false));
         }
 

@@ -438,6 +438,43 @@ namespace Agilent.SA.EMIReceiver
         }
 
         /// <summary>
+        /// Wires the receiver-compatible commands: the bandwidth filter type, the three receiver
+        /// detectors and the dwell time, whose query also answers MIN and MAX.
+        /// </summary>
+        public void ConnectScpi(ScpiTree tree)
+        {
+            EnumDataElement bwTypeElement = new EnumDataElement(BWTypeBwcc.Type3dB);
+            EnumParameter bwType = new EnumParameter(bwTypeElement);
+            CommandUIAction bwTypeCommand = new CommandUIAction(new SetBWTypeDelegate(this.SetBWType), null, bwTypeElement);
+            QueryUIAction bwTypeQuery = new QueryUIAction(new GetBWTypeDelegate(this.GetBWType), bwTypeElement);
+            tree.AddNodeToRoot("[:SENSe]:BANDwidth[:RESolution]:TYPE",
+                new ScpiCommand(new ScpiParameter[] { bwType }, bwTypeCommand), new ScpiQuery(null, bwTypeQuery, bwType));
+
+            EnumDataElement[] detElements = new EnumDataElement[3];
+            ScpiParameter[] detParams = new ScpiParameter[3];
+            for (int i = 0; i < 3; i++)
+            {
+                detElements[i] = new EnumDataElement(ESUBwccBarGraphDetector.Off);
+                detParams[i] = new EnumParameter(detElements[i]);
+            }
+            CommandUIAction detCommand = new CommandUIAction(new SetRcvrDetectorDelegate(this.SetRcvrDetector), null, detElements);
+            ListDataElement detList = new ListDataElement(new ListValue(new double[0]));
+            QueryUIAction detQuery = new QueryUIAction(new GetRcvrDetectorDelegate(this.GetRcvrDetector), detList);
+            tree.AddNodeToRoot("[:SENSe]:DETector:RECeiver[:FUNCtion]",
+                new ScpiCommand(detParams, detCommand), new ScpiQuery(null, detQuery, new ListParameter(detList)));
+
+            DoubleDataElement dwellElement = new DoubleDataElement(0.0, AccuracyFactory.Relative(10));
+            DecimalNumericParameter dwell = new DecimalNumericParameter(dwellElement);
+            EnumDataElement dwellQueryElement = new EnumDataElement(QueryParameterValue.Immediate);
+            EnumParameter dwellQueryParam = new EnumParameter(dwellQueryElement);
+            dwellQueryParam.IsOptional = true;
+            CommandUIAction dwellCommand = new CommandUIAction(new SetDwellTimeDelegate(this.SetDwellTime), null, dwellElement);
+            QueryUIAction dwellQuery = new QueryUIAction(new GetDwellTimeDelegate(this.GetDwellTime), dwellElement, dwellQueryElement);
+            tree.AddNodeToRoot("[:SENSe]:SWEep:TIME",
+                new ScpiCommand(new ScpiParameter[] { dwell }, dwellCommand), new ScpiQuery(new ScpiParameter[] { dwellQueryParam }, dwellQuery, dwell));
+        }
+
+        /// <summary>
         /// These delegate signatures match the getters and setters above, including the
         /// three-detector setter.
         /// </summary>

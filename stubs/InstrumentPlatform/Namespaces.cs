@@ -1,0 +1,37 @@
+// Stand-in for the host framework's namespaces that the mode imports but calls nothing from: each
+// holds one internal marker, so that the mode's using directives resolve.
+namespace Agilent.SA.Application.AntennaUnitCorrections { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Application.Controls { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Application.NetworkFunctions { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Application.Parameters { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Application.ResourceCatalog.AmpTools { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Data { internal static class NamespaceMarker { } }
+namespace Agilent.SA.FrameworkPresentation { internal static class NamespaceMarker { } }
+namespace Agilent.SA.GPSA { internal static class NamespaceMarker { } }
+namespace Agilent.SA.GpsaTypes { internal static class NamespaceMarker { } }
+namespace Agilent.SA.InstConfInterfaces { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Instrument { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Instrument.Shared { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Instrument.Shared.AmlUtilities { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Kernel { internal static class NamespaceMarker { } }
+namespace Agilent.SA.MeasPresentation { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Measurements.Util { internal static class NamespaceMarker { } }
+namespace Agilent.SA.ModeWindow { internal static class NamespaceMarker { } }
+namespace Agilent.SA.UIUtils { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Utility { internal static class NamespaceMarker { } }
+namespace Agilent.SA.Application.ResourceCatalog.files { internal static class NamespaceMarker { } }
+namespace EMIReceiverApplication { internal static class NamespaceMarker { } }
+namespace Keysight.Ccl.Api { internal static class NamespaceMarker { } }
+namespace Keysight.Ccl.Api.Cms { internal static class NamespaceMarker { } }
+namespace Keysight.Ccl.Api.Core { internal static class NamespaceMarker { } }
+namespace Keysight.Ccl.Api.ScpiDataTypes { internal static class NamespaceMarker { } }
+namespace Keysight.Ccl.Api.UI.UIAdapters { internal static class NamespaceMarker { } }
+namespace Keysight.SA { internal static class NamespaceMarker { } }
+namespace Keysight.SA.AppCommon { internal static class NamespaceMarker { } }
+namespace Keysight.SA.GpsaTypes { internal static class NamespaceMarker { } }
+namespace Keysight.SA.InstConfInterfaces { internal static class NamespaceMarker { } }
+namespace Keysight.SA.Util.Data { internal static class NamespaceMarker { } }
+namespace Keysight.SA.Util.Messages { internal static class NamespaceMarker { } }
+namespace MeasCore.Analysis.Util.Shared { internal static class NamespaceMarker { } }
+namespace Sa.System { internal static class NamespaceMarker { } }
+namespace Xsa.Measurement.Core { internal static class NamespaceMarker { } }
