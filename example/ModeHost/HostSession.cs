@@ -16,6 +16,7 @@ namespace ModeHost
     public class HostSession : IDisposable
     {
         private readonly List<string> _output = new List<string>();
+        private readonly Dictionary<IMeasurement, string> _status = new Dictionary<IMeasurement, string>();
 
         /// <summary>Starts the mode; args as on the command line: --set Key=Value, --meas NAME.</summary>
         public HostSession(IEnumerable<string> args)
@@ -42,6 +43,7 @@ namespace ModeHost
             View = new EMIReceiverView(InstrumentStyle.Default, App);
             ((SaveRecallService)InstrumentServiceProvider.GetService<ISaveRecallService>()).Screen = View;
             Menu = new MenuHost();
+            Status();
         }
 
         public Platform Platform { get; }
@@ -72,13 +74,28 @@ namespace ModeHost
             }
             catch (Exception e)
             {
+                while (e is System.Reflection.TargetInvocationException && e.InnerException != null) e = e.InnerException;
                 Platform.Messages.PostError(-200, "Execution error; " + e.GetType().Name + ": " + e.Message);
             }
+            Status();
             lock (_output)
             {
                 var printed = new List<string>(_output);
                 _output.Clear();
                 return printed;
+            }
+        }
+
+        /// <summary>The status line: a measurement whose run state or count of measurements taken
+        /// changed since the last line.</summary>
+        private void Status()
+        {
+            foreach (IMeasurement m in App.AllMeasurements)
+            {
+                string status = "STATUS " + m.Name + " " + m.State.ToString().ToLowerInvariant() + ", measurement " + ((MeasurementBase)m).MeasurementCount;
+                if (_status.TryGetValue(m, out string last) && last == status) continue;
+                if (last != null) lock (_output) _output.Add(status);
+                _status[m] = status;
             }
         }
 

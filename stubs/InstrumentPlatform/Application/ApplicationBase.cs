@@ -86,9 +86,10 @@ namespace Agilent.SA.Application
             get { return _current; }
             set
             {
-                if (value == null || value == _current) return;
+                if (value == null) return;
+                bool swapped = value != _current;
                 _current = value;
-                MeasurementSwappedEvent?.Invoke(this, EventArgs.Empty);
+                if (swapped) MeasurementSwappedEvent?.Invoke(this, EventArgs.Empty);
                 value.AbortAndRestart(true);
             }
         }

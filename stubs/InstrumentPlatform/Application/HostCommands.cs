@@ -30,6 +30,7 @@ namespace Agilent.SA.Application
             d.Add("Input Coupling", new EnumParameter<InputCoupling>(true) { Key = "Input Coupling", DefaultValue = InputCoupling.DC, Value = InputCoupling.DC });
             foreach (string key in new[] { "DisplayEnable", "GlobalCenterFrequencySupported", "GlobalEMCStandardSupported", "Global Center Frequency", "Global EMC Standard", "EMIPreselectorState" })
                 d.Add(key, new BooleanParameter { Key = key, DefaultValue = key == "DisplayEnable", Value = key == "DisplayEnable" });
+            d.Add("Preselector Adjust", new FrequencyParameter { Key = "Preselector Adjust", MinValue = -1e9, MaxValue = 1e9 });
             d.Add("TraceAnnotSupport", new EnumParameter<KeyState>(true) { Key = "TraceAnnotSupport" });
             d.Add("NoiseCorrections", new OnOffParameter { Key = "NoiseCorrections" });
             d.Add("PhaseNoiseCompensation", new OnOffParameter { Key = "PhaseNoiseCompensation" });

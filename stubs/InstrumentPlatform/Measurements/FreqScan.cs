@@ -48,7 +48,6 @@ namespace Agilent.SA.Measurements.FrequencyScan
             Add(new EnumParameter<DemodType>(true) { Key = "DemodType" });
             Add(GridLevel(NameStrings.ESUGridBottomLevel, -70, app));
             Add(GridLevel(NameStrings.ESUGridTopLevel, 30, app));
-            Add(new FrequencyParameter { Key = "Preselector Adjust", MinValue = -1e9, MaxValue = 1e9 });
             ExportImport.AddParameters(this, NameStrings.FreqScanExportDataType, typeof(FScanImportExportDataType),
                 NameStrings.FreqScanExportSelectedTrace, typeof(TraceWAll), NameStrings.FreqScanExportSelectedAmptdCorr, typeof(AmptdCorr),
                 NameStrings.FreqScanExportSelectedLimit, typeof(LimitLines));
@@ -98,6 +97,7 @@ namespace Agilent.SA.Measurements.FrequencyScan
             ReadMeters();
             IsPendingFscMeterUpdate = false;
             DoPreset = false;
+            DataDictionary.SafeGet<IBooleanParameter>(NameStrings.SeqTriggerByClearListStart).Value = false;
         }
 
         protected override void OnStateChanged() { _scanStopped.Value = State == RunState.Stopped; }

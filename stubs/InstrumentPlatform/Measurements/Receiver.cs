@@ -27,8 +27,11 @@ namespace InstrumentPlatform
         {
             unchecked
             {
-                long h = (long)Math.Round(frequency) * 6364136223846793005L + 1442695040888963407L;
-                return ((h >> 33) & 0xFFFF) / 65535.0 * 4 - 2;
+                ulong z = (ulong)(long)Math.Round(frequency) + 0x9E3779B97F4A7C15UL;
+                z = (z ^ (z >> 30)) * 0xBF58476D1CE4E5B9UL;
+                z = (z ^ (z >> 27)) * 0x94D049BB133111EBUL;
+                z ^= z >> 31;
+                return (z % 40001) / 10000.0 - 2;
             }
         }
 

@@ -209,7 +209,18 @@ namespace Agilent.SA.Application
                         shared.Add(p);
                 foreach (IParameter p in shared)
                     p.ValueChanged += (s, a) => { foreach (IParameter other in shared) if (other != s) other.Restore(((IParameter)s).Value); };
+                AddCommand(app, key, info.ScpiPath);
             }
+        }
+
+        /// <summary>A shared setting answers at its SCPI path, unless the mode put a command there.</summary>
+        private static void AddCommand(IApplication app, string key, string path)
+        {
+            object setting = app.DataDictionary[key] ?? app.AllMeasurements.Select(m => m.DataDictionary[key]).FirstOrDefault(s => s != null);
+            object sample = setting is IParameterArray a && a.Size > 0 ? a.Element(0) : setting;
+            if (path.Length == 0 || !(sample is IBooleanParameter || sample is IEnumParameterBase || sample is IIntParameter || sample is IDoubleParameter)) return;
+            ScpiNode node = ScpiExtender.Current.Tree.FindNode(path);
+            if (node == null || node.Command == null) ScpiExtender.Current.SetScpiCommand(setting, path);
         }
     }
 
