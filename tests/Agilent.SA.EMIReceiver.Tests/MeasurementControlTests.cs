@@ -1,3 +1,4 @@
+using System.Linq;
 using Agilent.SA.Application;
 using Agilent.SA.Measurements.FrequencyScan;
 using Keysight.SA.Data;
@@ -7,6 +8,11 @@ namespace Agilent.SA.EMIReceiver.Tests
 {
     public class MeasurementControlTests
     {
+        private static double LastPoint(ModeHost.HostSession host)
+        {
+            return double.Parse(host.Answer(":TRAC? TRACE1").Split(',').Last(), System.Globalization.CultureInfo.InvariantCulture);
+        }
+
         private static MeasurementBase Meas(ModeHost.HostSession host, string name) { return (MeasurementBase)host.App.GetMeasurement(name); }
 
         [Theory]
@@ -36,10 +42,10 @@ namespace Agilent.SA.EMIReceiver.Tests
                 host.Run(":INIT:CONT OFF");
                 int before = Meas(host, "FSCan").MeasurementCount;
                 host.Platform.Database["SignalLevel"] = -20.0;
-                Assert.DoesNotContain("86.99", host.Answer(":TRAC? TRACE1"));
+                Assert.InRange(LastPoint(host), 66.98, 67.0);
                 host.Run(":INIT");
                 Assert.Equal(before + 1, Meas(host, "FSCan").MeasurementCount);
-                Assert.EndsWith(",86.99", host.Answer(":TRAC? TRACE1"));
+                Assert.InRange(LastPoint(host), 86.98, 87.0);
             }
         }
 

@@ -11,7 +11,19 @@ namespace Common.DR
 {
     public class DependencyInfo
     {
+        [ThreadStatic] private static int _resolving;
         private bool _adjusting;
+
+        /// <summary>While the resolver runs a dependency, settings are written without the enable
+        /// checks that apply to everyone else.</summary>
+        public static bool Resolving { get { return _resolving > 0; } }
+
+        internal static void Resolve(Action action)
+        {
+            _resolving++;
+            try { action(); }
+            finally { _resolving--; }
+        }
 
         public DependencyInfo() { Name = GetType().Name; }
         protected DependencyInfo(string name, IEnumerable<string> superiors) { Name = name ?? GetType().Name; Superiors = superiors?.ToArray() ?? new string[0]; }
@@ -33,7 +45,7 @@ namespace Common.DR
         {
             if (_adjusting) return;
             _adjusting = true;
-            try { Instigator = instigator; Adjust(); }
+            try { Instigator = instigator; Resolve(Adjust); }
             finally { _adjusting = false; Instigator = null; }
         }
     }
@@ -91,7 +103,7 @@ namespace Common.DR
                     else if (_dictionary[superior] is IDataObject p) p.ValueChanged += (s, e) => dependent.Run(p);
                     else if (_dictionary[superior] is IParameterArray a) a.ValueChanged += (s, e) => dependent.Run(a);
                 }
-            foreach (DependencyInfo info in _infos) info.FirstChange();
+            foreach (DependencyInfo info in _infos) DependencyInfo.Resolve(info.FirstChange);
             AdjustAll();
         }
 

@@ -210,18 +210,26 @@ namespace Keysight.SA.Data
         protected abstract bool Store(object value);
 
         /// <summary>Posts the disabled message of the parameter (or of the member) and refuses.</summary>
-        protected bool Refuse(string message)
+        private bool Refuse(string message)
         {
             PlatformMessages.PostDisabled(message);
             return false;
         }
 
-        public virtual bool TrySet(object value)
+        /// <summary>Setting the value it has changes nothing; otherwise a disabled parameter (or
+        /// member) refuses, unless the dependency resolver is the one setting it.</summary>
+        public bool TrySet(object value)
         {
-            if (!Enabled) return Refuse(DisabledErrorMessage);
+            if (!Common.DR.DependencyInfo.Resolving && !Equals(value, BoxedValue))
+            {
+                string refusal = Refusal(value);
+                if (refusal != null) return Refuse(refusal);
+            }
             if (Store(value)) OnValueChanged();
             return true;
         }
+
+        protected virtual string Refusal(object value) { return Enabled ? null : DisabledErrorMessage; }
 
         public void Restore(object value) { if (Store(value)) OnValueChanged(); }
         public void Preset() { Restore(BoxedDefault); }
@@ -361,13 +369,10 @@ namespace Keysight.SA.Data
         protected override object BoxedDefault { get { return _default; } set { _default = ToEnum(value); } }
         private static Enum ToEnum(object v) { return (Enum)Enum.ToObject(typeof(T), v); }
 
-        public override bool TrySet(object value)
+        protected override string Refusal(object value)
         {
-            if (!Enabled) return Refuse(DisabledErrorMessage);
             EnumMemberInfo info = Members[ToEnum(value)];
-            if (info != null && !info.Enabled) return Refuse(info.DisabledErrorMessage);
-            if (Store(value)) OnValueChanged();
-            return true;
+            return !Enabled ? DisabledErrorMessage : info != null && !info.Enabled ? info.DisabledErrorMessage : null;
         }
 
         protected override bool Store(object value)
@@ -416,8 +421,8 @@ namespace Keysight.SA.Data
         protected override bool Store(object value) { return false; }
         public void Invoke(params object[] args)
         {
-            if (!Enabled) { Refuse(DisabledErrorMessage); return; }
-            CallbackDelegate?.DynamicInvoke(args);
+            if (Enabled) CallbackDelegate?.DynamicInvoke(args);
+            else PlatformMessages.PostDisabled(DisabledErrorMessage);
         }
     }
 

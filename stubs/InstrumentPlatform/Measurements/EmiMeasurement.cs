@@ -90,6 +90,7 @@ namespace Agilent.SA.Measurements
             Trace(0);
             double[] values = data.Values.Select(v => Units.ToDbm(DataDictionary, v)).ToArray();
             if (_x.Length != values.Length) _x = Receiver.Frequencies(_x.FirstOrDefault(), _x.LastOrDefault(), values.Length);
+            for (int i = 0; i < 3; i++) _traces[i] = Trace(i);
             _traces[(int)which] = values;
             StoreTraces();
         }

@@ -28,6 +28,7 @@ namespace Agilent.SA.Measurements.FrequencyScan
     {
         private const int Points = 101;
         private bool _savedContinuous;
+        private SpannedArray<float>[] _written;
         private readonly IBooleanParameter _scanStopped, _fmStopped, _remeasStopped;
 
         public FreqScanMeasurement(string name, IApplication app, MeasConfig config) : base(name, app, config)
@@ -102,18 +103,18 @@ namespace Agilent.SA.Measurements.FrequencyScan
 
         protected override void OnStateChanged() { _scanStopped.Value = State == RunState.Stopped; }
 
-        /// <summary>The scan's traces live in the mode's trace buffers, so that they are saved with
-        /// its private data; recalled buffers are taken back when read.</summary>
+        /// <summary>The scan's traces are also kept in the mode's trace buffers, so that they are
+        /// saved with its private data; buffers the mode recalls are taken back when read.</summary>
         protected override void StoreTraces()
         {
             IEMIReceiverApp app = App;
-            var data = app.TraceData ?? new SpannedArray<float>[3];
+            var data = new SpannedArray<float>[3];
             for (int i = 0; i < 3; i++)
             {
                 data[i] = new SpannedArray<float>(0);
                 data[i].CopyFrom(_traces[i].Select(v => (float)v).ToArray(), 0, 0, _traces[i].Length, true);
             }
-            app.TraceData = data;
+            app.TraceData = _written = data;
             app.TraceXData = new SpannedArray<double>(0);
             app.TraceXData.CopyFrom(_x, 0, 0, _x.Length, true);
             app.FSCTraceDataValid = true;
@@ -122,10 +123,12 @@ namespace Agilent.SA.Measurements.FrequencyScan
         public override double[] Trace(int index)
         {
             IEMIReceiverApp app = App;
-            if (app.FSCTraceDataValid && app.TraceData != null && app.TraceXData != null && app.TraceData.All(t => t != null))
+            SpannedArray<float>[] data = app.TraceData;
+            if (app.FSCTraceDataValid && data != _written && data != null && app.TraceXData != null && data.All(t => t != null))
             {
                 _x = app.TraceXData.ToFlatArray();
-                for (int i = 0; i < 3; i++) _traces[i] = app.TraceData[i].ToFlatArray().Select(v => (double)v).ToArray();
+                for (int i = 0; i < 3; i++) _traces[i] = data[i].ToFlatArray().Select(v => (double)v).ToArray();
+                _written = data;
             }
             return _traces[index];
         }

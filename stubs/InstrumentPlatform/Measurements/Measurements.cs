@@ -177,23 +177,27 @@ namespace Agilent.SA.Measurements.DisturbanceAnalyzer
             double level = Receiver.LevelAt(CenterFrequency);
             for (int i = 0; i < 2; i++)
             {
-                var trace = (SAListParameter<float>)_data.Element(i);
-                trace.Value = trace.Value.Concat(Enumerable.Repeat((float)level, SegmentLength)).ToArray();
+                _traces[i] = Trace(i).Concat(Enumerable.Repeat(level, SegmentLength)).ToArray();
                 _segment[i].Value++;
             }
             StoreTraces();
         }
 
-        /// <summary>The data traces are also the mode's disturbance trace buffers.</summary>
+        /// <summary>The first two traces are the data traces (also the mode's disturbance buffers).</summary>
+        public override double[] Trace(int index)
+        {
+            return index < 2 ? ((SAListParameter<float>)_data.Element(index)).Value.Select(v => (double)v).ToArray() : _traces[index];
+        }
+
         protected override void StoreTraces()
         {
             var traces = new SpannedArray<float>[2];
             for (int i = 0; i < 2; i++)
             {
-                float[] values = ((SAListParameter<float>)_data.Element(i)).Value;
+                float[] values = _traces[i].Select(v => (float)v).ToArray();
+                _data.Element(i).Restore(values);
                 traces[i] = new SpannedArray<float>(0);
                 traces[i].CopyFrom(values, 0, 0, values.Length, true);
-                _traces[i] = values.Select(v => (double)v).ToArray();
             }
             _x = Enumerable.Range(0, _traces[0].Length).Select(i => (double)i).ToArray();
             App.DanTraceData = traces;
@@ -202,7 +206,7 @@ namespace Agilent.SA.Measurements.DisturbanceAnalyzer
 
         public void ClearTraces()
         {
-            for (int i = 0; i < 2; i++) { _data.Element(i).Restore(new float[0]); _segment[i].Value = 0; }
+            for (int i = 0; i < 2; i++) { _traces[i] = new double[0]; _segment[i].Value = 0; }
             StoreTraces();
         }
 

@@ -75,7 +75,16 @@ namespace Agilent.SA.Types
         [ScpiName("PRESet")] Preset,
     }
 
-    public enum AntennaUnit { None, VperM, AperM, dBVperM, dBAperM, Percent, E }
+    public enum AntennaUnit
+    {
+        [ScpiName("NONE")] None,
+        [ScpiName("VM")] VperM,
+        [ScpiName("AM")] AperM,
+        [ScpiName("DBVM")] dBVperM,
+        [ScpiName("DBAM")] dBAperM,
+        [ScpiName("PCT")] Percent,
+        [ScpiName("E")] E,
+    }
 
     public enum ExtGain { ExtGainOff, ExtGainPreamp, ExtGainMs, ExtGainBts }
 

@@ -244,7 +244,7 @@ namespace Agilent.SA.Application.ResourceCatalog.files.Common
 {
     public class CommonResources
     {
-        public const string WARNING_SPECTRUM_ANALYSIS_MODE_ONLY = "AC coupling is not available on this instrument; coupling set to DC";
+        public const string WARNING_SPECTRUM_ANALYSIS_MODE_ONLY = "AC coupling is available in spectrum analysis mode only; coupling set to DC";
         public const string MessSCPInotPerfromedInApp = "Command not performed in this measurement";
         public const string AgilentSpectrumAnalyzer = "Signal Analyzer";
         public const string WarningRestoreModeDefaults = "Restore all settings of this mode to their defaults?";
