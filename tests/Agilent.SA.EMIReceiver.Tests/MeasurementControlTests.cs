@@ -1,6 +1,5 @@
 using System.Linq;
 using Agilent.SA.Application;
-using Agilent.SA.Measurements.FrequencyScan;
 using Keysight.SA.Data;
 using Xunit;
 

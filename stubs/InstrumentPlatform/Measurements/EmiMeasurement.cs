@@ -69,6 +69,15 @@ namespace Agilent.SA.Measurements
             MarkerDataHandler = new MarkerDataHandler(this);
         }
 
+        /// <summary>Meters that follow the receiver while this measurement is current: a meter
+        /// switched on, or a new centre frequency, is read at once.</summary>
+        protected void KeepMetersLive()
+        {
+            EventHandler read = (s, e) => { if (ParentApplication.CurrentMeasurement == this) ReadMeters(); };
+            ((IParameterArray)ParentApplication.DataDictionary[Names.BargraphState]).ValueChanged += read;
+            DataDictionary.SafeGet<IFrequencyParameter>("Center Frequency UI").ValueChanged += read;
+        }
+
         public MarkerDataHandler MarkerDataHandler { get; }
         protected IEMIReceiverApp App { get { return (IEMIReceiverApp)ParentApplication; } }
         public override double[] DisplayTrace { get { return Trace(0); } }

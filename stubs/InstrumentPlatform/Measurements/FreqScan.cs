@@ -61,7 +61,7 @@ namespace Agilent.SA.Measurements.FrequencyScan
             SignalList = new SignalListDataHandler(this);
             PreselectorCenter = new FscPreselectorCenter(app);
             var scpi = ScpiExtender.Current;
-            scpi.SetScpiCommand(DataDictionary[NameStrings.ScanType], "[:SENSe]:FSCan:SCAN:TYPE");
+            scpi.SetScpiCommand(DataDictionary[NameStrings.ScanType], "[:SENSe]:FSCan:SCAN:TYPE");            KeepMetersLive();
         }
 
         private IBooleanParameter Flag(string key, bool value, SaveRecallType type)

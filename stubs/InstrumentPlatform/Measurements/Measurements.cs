@@ -94,6 +94,7 @@ namespace Agilent.SA.Measurements.StripChart
                 NameStrings.SCHImportSelectedAmptdCorr, typeof(SCHAmptdCorr), NameStrings.SCHImportSelectedTrace, typeof(SCHTraceWAll));
             SignalListDataHandler = new SignalListDataHandler(this);
             ScpiExtender.Current.Tree.Root.AddChild("[:SENSe]:SCHart");
+            KeepMetersLive();
         }
 
         public SignalListDataHandler SignalListDataHandler { get; }
@@ -317,6 +318,7 @@ namespace Agilent.SA.Measurements.IFMonitorSpectrum
             EmiLimitUiFunctionality = new EmiLimitUiFunctionality(this);
             Add(EmiLimitUiFunctionality.YOffset);
             SignalListDataHandler = new SignalListDataHandler(this);
+            KeepMetersLive();
         }
 
         public EmiLimitUiFunctionality EmiLimitUiFunctionality { get; }

@@ -26,8 +26,8 @@ namespace Agilent.SA.Types
 
     public enum BWTypeBwcc
     {
-        [ScpiName("PULSe"), GuiName("-3 dB")] Type3dB,
-        [ScpiName("DB6"), GuiName("-6 dB")] Type6dB,
+        [ScpiName("NORMal"), GuiName("-3 dB")] Type3dB,
+        [ScpiName("PULSe"), GuiName("-6 dB")] Type6dB,
         [ScpiName("IMPulse")] Impulse,
         [ScpiName("NOISe")] Noise,
         [ScpiName("FFT")] FftBw,
