@@ -245,9 +245,11 @@ namespace Agilent.SA.Measurements
 
         public LimitLine Copy() { return new LimitLine { X = (double[])X.Clone(), Upper = (double[])Upper.Clone(), Description = Description, Comment = Comment, AppliedOffset = AppliedOffset }; }
 
-        /// <summary>The limit at a frequency, linear between its points; NaN outside them.</summary>
+        /// <summary>The limit at a frequency, linear between its points and NaN outside them; a
+        /// single point holds everywhere.</summary>
         public double At(double f)
         {
+            if (X.Length == 1) return Upper[0];
             if (X.Length == 0 || f < X[0] || f > X[X.Length - 1]) return double.NaN;
             for (int i = 1; i < X.Length; i++)
                 if (f <= X[i]) return X[i] == X[i - 1] ? Upper[i] : Upper[i - 1] + (Upper[i] - Upper[i - 1]) * (f - X[i - 1]) / (X[i] - X[i - 1]);
