@@ -220,6 +220,7 @@ namespace Agilent.SA.Application
         /// measurement and the private data.</summary>
         public virtual bool SaveState(int flag, string path, FileType ftype)
         {
+            foreach (IMeasurement m in AllMeasurements) ((MeasurementBase)m).PrepareSave();
             var file = new Hashtable
             {
                 [ApplicationName] = _dictionary.Capture(SaveRecallType.Mode),
@@ -239,7 +240,7 @@ namespace Agilent.SA.Application
         {
             var file = (Hashtable)Read(path);
             IMeasurement saved = GetMeasurement(file[MeasurementKey] as string ?? "");
-            if (saved != null) CurrentMeasurement = saved;
+            if (saved != null && saved != CurrentMeasurement) CurrentMeasurement = saved;
             RecallState(_dictionary, file);
         }
 

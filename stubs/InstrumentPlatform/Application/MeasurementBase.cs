@@ -68,6 +68,9 @@ namespace Agilent.SA.Application
         protected abstract void Measure();
         protected virtual void OnStateChanged() { }
 
+        /// <summary>Hands the measurement's results to its application before a state is saved.</summary>
+        public virtual void PrepareSave() { }
+
         /// <summary>Starts over: one measurement now; it keeps running in continuous mode.</summary>
         public virtual void Restart()
         {

@@ -86,6 +86,7 @@ namespace Agilent.SA.Measurements
 
         public virtual double[] Trace(int index) { return _traces[index]; }
         protected virtual void StoreTraces() { }
+        public override void PrepareSave() { for (int i = 0; i < 3; i++) _traces[i] = Trace(i); StoreTraces(); }
 
         protected void SetTraces(double[] x, double[] levels)
         {

@@ -27,6 +27,7 @@ namespace Agilent.SA.Measurements.FrequencyScan
     public class FreqScanMeasurement : EmiMeasurement
     {
         private const int Points = 101;
+        private const double DbuvOffset = 106.99;
         private bool _savedContinuous;
         private SpannedArray<float>[] _written;
         private readonly IBooleanParameter _scanStopped, _fmStopped, _remeasStopped;
@@ -103,8 +104,9 @@ namespace Agilent.SA.Measurements.FrequencyScan
 
         protected override void OnStateChanged() { _scanStopped.Value = State == RunState.Stopped; }
 
-        /// <summary>The scan's traces are also kept in the mode's trace buffers, so that they are
-        /// saved with its private data; buffers the mode recalls are taken back when read.</summary>
+        /// <summary>The scan's traces are also kept in the mode's trace buffers (single precision,
+        /// as dBuV), so that they are saved with its private data; buffers the mode recalls are
+        /// taken back when read.</summary>
         protected override void StoreTraces()
         {
             IEMIReceiverApp app = App;
@@ -112,7 +114,7 @@ namespace Agilent.SA.Measurements.FrequencyScan
             for (int i = 0; i < 3; i++)
             {
                 data[i] = new SpannedArray<float>(0);
-                data[i].CopyFrom(_traces[i].Select(v => (float)v).ToArray(), 0, 0, _traces[i].Length, true);
+                data[i].CopyFrom(_traces[i].Select(v => (float)(v + DbuvOffset)).ToArray(), 0, 0, _traces[i].Length, true);
             }
             app.TraceData = _written = data;
             app.TraceXData = new SpannedArray<double>(0);
@@ -127,7 +129,7 @@ namespace Agilent.SA.Measurements.FrequencyScan
             if (app.FSCTraceDataValid && data != _written && data != null && app.TraceXData != null && data.All(t => t != null))
             {
                 _x = app.TraceXData.ToFlatArray();
-                for (int i = 0; i < 3; i++) _traces[i] = data[i].ToFlatArray().Select(v => (double)v).ToArray();
+                for (int i = 0; i < 3; i++) _traces[i] = data[i].ToFlatArray().Select(v => v - DbuvOffset).ToArray();
                 _written = data;
             }
             return _traces[index];

@@ -1,6 +1,7 @@
 // Stand-in for the host framework's own menus that a mode extends: Save, Recall, their trace menus,
 // and Global Settings. Each keeps the keys the mode reaches and does what its key says.
 using System;
+using System.Linq;
 using Agilent.SA.AppCommon;
 using Agilent.SA.InstInterfaces;
 using InstrumentPlatform;
@@ -74,8 +75,11 @@ namespace Agilent.SA.Application
         {
             Title = title;
             ConstructAdditionalKeys();
-            m_trace.SelectedEnumParameter = data.SafeGet<IEnumParameter>(key);
-            if (m_trace.SelectedEnumParameter != null) m_trace.AddElement(m_trace.SelectedEnumParameter);
+            IEnumParameter trace = data.SafeGet<IEnumParameter>(key);
+            if (trace == null) return;
+            if (Convert.ToInt32(trace.Value) < 0) trace.Restore(trace.Members.First().Value);
+            m_trace.SelectedEnumParameter = trace;
+            m_trace.AddElement(trace);
         }
 
         protected virtual void ConstructAdditionalKeys() { m_trace = (RotarySoftKeyInfo)AddRotaryKey(RotaryStyle.ElementList, "Trace"); }

@@ -204,13 +204,13 @@ namespace Agilent.SA.Measurements
     /// <summary>The limit line whose offset follows the LISN.</summary>
     public enum E9320Limit { LISN = 6 }
 
-    public enum enumEmiDataFileType { MeasResults = 0, Full = 0, AmptCorr = 1, LimitLines = 2, Limit = 2 }
-    public enum enumEmiTraceWAll { Trace1, Trace2, Trace3, AllTraces }
+    public enum enumEmiDataFileType { [GuiName("Meas Results")] MeasResults = 0, Full = 0, [GuiName("Amptd Corr")] AmptCorr = 1, [GuiName("Limit")] LimitLines = 2, Limit = 2 }
+    public enum enumEmiTraceWAll { [GuiName("Trace 1")] Trace1, [GuiName("Trace 2")] Trace2, [GuiName("Trace 3")] Trace3, [GuiName("All")] AllTraces }
 
     public enum enumEmiLimitLines
     {
-        One = 0, cisprAvgB = 0, Two = 1, cisprAvgA = 1, Three = 2, cisprQPeakB = 2,
-        Four = 3, cisprQPeakA = 3, Five = 4, cispr_AvQp_B = 4, Six = 5, milStd461E = 5,
+        [GuiName("Limit 1")] One = 0, cisprAvgB = 0, [GuiName("Limit 2")] Two = 1, cisprAvgA = 1, [GuiName("Limit 3")] Three = 2, cisprQPeakB = 2,
+        [GuiName("Limit 4")] Four = 3, cisprQPeakA = 3, [GuiName("Limit 5")] Five = 4, cispr_AvQp_B = 4, [GuiName("Limit 6")] Six = 5, milStd461E = 5,
     }
 
     public enum EmiWhichTrace
@@ -244,8 +244,14 @@ namespace Agilent.SA.Measurements.FrequencyScan
 
     public enum AmptdCorr
     {
-        AmptdCorr1 = 0, One = 0, AmptdCorr2 = 1, Two = 1, AmptdCorr3 = 2, Three = 2, AmptdCorr4 = 3, Four = 3,
-        AmptdCorr5 = 4, Five = 4, AmptdCorr6 = 5, Six = 5, AmptdCorr7 = 6, Seven = 6, AmptdCorr8 = 7, Eight = 7,
+        [GuiName("Amptd Corr 1")] AmptdCorr1 = 0, One = 0,
+        [GuiName("Amptd Corr 2")] AmptdCorr2 = 1, Two = 1,
+        [GuiName("Amptd Corr 3")] AmptdCorr3 = 2, Three = 2,
+        [GuiName("Amptd Corr 4")] AmptdCorr4 = 3, Four = 3,
+        [GuiName("Amptd Corr 5")] AmptdCorr5 = 4, Five = 4,
+        [GuiName("Amptd Corr 6")] AmptdCorr6 = 5, Six = 5,
+        [GuiName("Amptd Corr 7")] AmptdCorr7 = 6, Seven = 6,
+        [GuiName("Amptd Corr 8")] AmptdCorr8 = 7, Eight = 7,
     }
 
     public enum FScanImportExportDataType
@@ -277,8 +283,8 @@ namespace Agilent.SA.Measurements.Apd
         [GuiName("Signal List")] SignalList = 3, SigLst = 3,
     }
 
-    public enum ApdTraceWAll { Trace1, Trace2, Trace3, AllTraces }
-    public enum ApdLimitLines { APDLimit = 0, One = 0 }
+    public enum ApdTraceWAll { [GuiName("Trace 1")] Trace1, [GuiName("Trace 2")] Trace2, [GuiName("Trace 3")] Trace3, [GuiName("All")] AllTraces }
+    public enum ApdLimitLines { [GuiName("APD Limit")] APDLimit = 0, One = 0 }
 }
 
 namespace Agilent.SA.Measurements.StripChart
@@ -292,11 +298,17 @@ namespace Agilent.SA.Measurements.StripChart
 
     public enum SCHAmptdCorr
     {
-        AmptdCorr1 = 0, One = 0, AmptdCorr2 = 1, Two = 1, AmptdCorr3 = 2, Three = 2, AmptdCorr4 = 3, Four = 3,
-        AmptdCorr5 = 4, Five = 4, AmptdCorr6 = 5, Six = 5, AmptdCorr7 = 6, Seven = 6, AmptdCorr8 = 7, Eight = 7,
+        [GuiName("Amptd Corr 1")] AmptdCorr1 = 0, One = 0,
+        [GuiName("Amptd Corr 2")] AmptdCorr2 = 1, Two = 1,
+        [GuiName("Amptd Corr 3")] AmptdCorr3 = 2, Three = 2,
+        [GuiName("Amptd Corr 4")] AmptdCorr4 = 3, Four = 3,
+        [GuiName("Amptd Corr 5")] AmptdCorr5 = 4, Five = 4,
+        [GuiName("Amptd Corr 6")] AmptdCorr6 = 5, Six = 5,
+        [GuiName("Amptd Corr 7")] AmptdCorr7 = 6, Seven = 6,
+        [GuiName("Amptd Corr 8")] AmptdCorr8 = 7, Eight = 7,
     }
 
-    public enum SCHTraceWAll { Trace1, Trace2, Trace3, AllTraces }
+    public enum SCHTraceWAll { [GuiName("Trace 1")] Trace1, [GuiName("Trace 2")] Trace2, [GuiName("Trace 3")] Trace3, [GuiName("All")] AllTraces }
 }
 
 namespace Agilent.SA.Measurements.DisturbanceAnalyzer
