@@ -106,6 +106,13 @@ namespace Agilent.SA.EMIReceiver.Tests
                 host.Platform.Database["SignalLevel"] = -40.0;
                 host.Run(":INIT");
                 Assert.StartsWith("86.99", host.Answer(":CALC:MET:POW:PEAK?"));
+                host.Run(":SENS:MET:PHOL:RES");
+                Assert.StartsWith("66.99", host.Answer(":CALC:MET:POW:PEAK?"));
+                host.Platform.Database["SignalLevel"] = -20.0;
+                host.Run(":INIT");
+                host.Platform.Database["SignalLevel"] = -40.0;
+                host.Run(":INIT");
+                Assert.StartsWith("86.99", host.Answer(":CALC:MET:POW:PEAK?"));
                 host.Run(":SENS:MET:PHOL:ADJ 0.5");
                 host.Run(":SENS:MET:PHOL:TYPE ADJ");
                 Thread.Sleep(1500);

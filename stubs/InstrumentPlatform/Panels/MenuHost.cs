@@ -83,7 +83,11 @@ namespace InstrumentPlatform
 
         private IEnumerable<SoftKeyInfo> ShownKeys
         {
-            get { return Panel == null ? Enumerable.Empty<SoftKeyInfo>() : Panel.Page(_page).Where(k => k.Visible); }
+            get
+            {
+                if (Panel == null) return Enumerable.Empty<SoftKeyInfo>();
+                return Panel.Page(_page).Select((k, i) => new { k, i }).OrderBy(x => x.k.Position >= 0 ? x.k.Position : x.i).Select(x => x.k).Where(k => k.Visible);
+            }
         }
 
         /// <summary>Presses the key of that label on the menu shown ("More" turns the page).</summary>
