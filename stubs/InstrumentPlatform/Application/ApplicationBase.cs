@@ -317,9 +317,6 @@ namespace Agilent.SA.Application
         }
     }
 
-    /// <summary>Hands out list buffers of one element type.</summary>
-    public class ArrayManager<T>
-    {
-        public T[] Create(int length) { return new T[length]; }
-    }
+    /// <summary>The list buffers of one element type that the application manages.</summary>
+    public class ArrayManager<T> { }
 }

@@ -28,7 +28,6 @@ namespace Keysight.SA.Data
         public static implicit operator int(SaveRecallType t) { return t._bits; }
         public static implicit operator SaveRecallType(int bits) { return new SaveRecallType(bits); }
         public static implicit operator SaveRecallType(RegistrySaveRecallEnum e) { return new SaveRecallType((int)e); }
-        public override string ToString() { return _bits.ToString(CultureInfo.InvariantCulture); }
     }
 
     public enum RegistrySaveRecallEnum { Never = 0, AlwaysSaveAndRecall = 6 }
@@ -74,8 +73,6 @@ namespace Keysight.SA.Data
     public interface INumericParameter : IParameter
     {
         double NumericValue { get; set; }
-        double Minimum { get; }
-        double Maximum { get; }
         Keysight.Ccl.Api.UI.INumericStepProvider<double> RpgProvider { get; set; }
         Keysight.Ccl.Api.UI.INumericStepProvider<double> StepProvider { get; set; }
         int RpgTicksPerRevolution { get; set; }
@@ -290,8 +287,6 @@ namespace Keysight.SA.Data
         public int RpgTicksPerRevolution { get; set; }
         public double Value { get { return _value; } set { TrySet(value); } }
         public double NumericValue { get { return _value; } set { TrySet(value); } }
-        public double Minimum { get { return MinValue; } }
-        public double Maximum { get { return MaxValue; } }
         protected virtual string Unit { get { return ""; } }
         protected override object BoxedValue { get { return _value; } }
         protected override object BoxedDefault { get { return DefaultValue; } set { DefaultValue = Convert.ToDouble(value, CultureInfo.InvariantCulture); } }

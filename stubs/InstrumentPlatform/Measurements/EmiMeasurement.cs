@@ -432,8 +432,6 @@ namespace Agilent.Common.MemoryManager
         private T[] _items;
 
         public SpannedArray(int length) { _items = new T[length]; }
-        public int Length { get { return _items.Length; } }
-        public T this[int index] { get { return _items[index]; } set { _items[index] = value; } }
 
         /// <summary>Copies into place, growing the array when allowed.</summary>
         public void CopyFrom(T[] source, int sourceIndex, int destinationIndex, int length, bool grow)

@@ -118,15 +118,15 @@ namespace Keysight.Ccl.Api.UI.Scpi
         private OverlappedOperationEventDataElement() : base(null) { }
     }
 
+    /// <summary>Set by an overlapped command once the operation it started is under way.</summary>
     public class OverlappedOperationEvent
     {
         private readonly ManualResetEvent _event = new ManualResetEvent(false);
         public void Set() { _event.Set(); }
-        public bool IsSet { get { return _event.WaitOne(0); } }
     }
 
     /// <summary>A list of numbers (or characters) carried by list parameters.</summary>
-    public class ListValue : IEnumerable
+    public class ListValue
     {
         public ListValue(double[] values) { Values = values ?? new double[0]; }
         public ListValue(float[] values) : this(values.Select(v => (double)v).ToArray()) { }
@@ -134,9 +134,6 @@ namespace Keysight.Ccl.Api.UI.Scpi
         public double[] Values { get; }
         /// <summary>Set when the list holds characters rather than numbers.</summary>
         public string Text { get; }
-        public int Count { get { return Text != null ? Text.Length : Values.Length; } }
-        public double this[int index] { get { return Values[index]; } }
-        public IEnumerator GetEnumerator() { return Values.GetEnumerator(); }
     }
 
     public class SAListValue : ListValue

@@ -198,8 +198,6 @@ namespace Keysight.Ccl.Api.UI.Scpi
             }
             return node;
         }
-
-        public override string ToString() { return Name; }
     }
 
     /// <summary>Splits ":CALCulate:LLINe&lt;6&gt;[:DATA]" into its named segments; "&lt;n&gt;" gives
@@ -223,7 +221,7 @@ namespace Keysight.Ccl.Api.UI.Scpi
                 if (c == ':' || c == ' ') { i++; continue; }
                 bool optional = c == '[';
                 int start = optional ? i + 1 : i;
-                int end = optional ? path.IndexOf(']', start) : IndexOfAny(path, start, ':', '[');
+                int end = optional ? path.IndexOf(']', start) : path.IndexOfAny(new[] { ':', '[' }, start);
                 if (end < 0) end = path.Length;
                 string part = path.Substring(start, end - start).Trim(':');
                 i = optional ? end + 1 : end;
@@ -240,12 +238,6 @@ namespace Keysight.Ccl.Api.UI.Scpi
                 result.Add(segment);
             }
             return result;
-        }
-
-        private static int IndexOfAny(string s, int start, params char[] chars)
-        {
-            int i = s.IndexOfAny(chars, start);
-            return i;
         }
     }
 
