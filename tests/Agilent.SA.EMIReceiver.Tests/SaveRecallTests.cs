@@ -70,11 +70,14 @@ namespace Agilent.SA.EMIReceiver.Tests
         {
             using (var host = Host.Start())
             {
-                host.Lines(":INIT:CONT OFF", ":TRAC TRACE1,1,2,3", ":TRAC TRACE2,4,5,6", ":EMC:STAN MIL", ":MMEM:STOR:STAT \"x.state\"");
+                string longTrace = string.Join(",", Enumerable.Range(0, 1200).Select(i => (i * 0.5).ToString(System.Globalization.CultureInfo.InvariantCulture)));
+                host.Lines(":INIT:CONT OFF", ":TRAC TRACE1,1,2,3", ":TRAC TRACE2,4,5,6", ":TRAC TRACE3," + longTrace);
+                host.Lines(":EMC:STAN MIL", ":MMEM:STOR:STAT \"x.state\"");
                 host.Lines(":TRAC TRACE1,7,8,9", ":EMC:STAN NONE", ":MMEM:STOR:STAT \"y.state\"");
                 host.Run(":MMEM:LOAD:STAT \"x.state\"");
                 Assert.Equal("1,2,3", host.Answer(":TRAC? TRACE1"));
                 Assert.Equal("4,5,6", host.Answer(":TRAC? TRACE2"));
+                Assert.Equal(longTrace, host.Answer(":TRAC? TRACE3"));
                 Assert.Equal("MIL", host.Answer(":EMC:STAN?"));
                 Assert.Equal(RunState.Stopped, host.App.CurrentMeasurement.State);
             }
