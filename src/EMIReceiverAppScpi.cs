@@ -1,5 +1,4 @@
 using System;
-using Agilent.SA.Measurements;
 using Keysight.Ccl.Api.UI;
 using Keysight.Ccl.Api.UI.Scpi;
 
