@@ -103,7 +103,7 @@ namespace InstrumentPlatform
             if (!key.IsEnabled)
             {
                 if (key.DisabledClick != null) key.DisabledClick(key.SoftKey, EventArgs.Empty);
-                else PlatformMessagesPost(key);
+                else if (key.DisabledParameter != null) PlatformMessages.PostDisabled(key.DisabledParameter.DisabledErrorMessage);
                 return true;
             }
             if (key is AlertGreenSoftKeyInfo alert)
@@ -122,12 +122,6 @@ namespace InstrumentPlatform
             key.Act(this);
             key.Click?.Invoke(key.SoftKey, EventArgs.Empty);
             if (Panel == before && _stack.Count == depth && key.BranchContext != null) Branch(key.BranchContext);
-        }
-
-        private static void PlatformMessagesPost(SoftKeyInfo key)
-        {
-            var p = (key.SelectedBooleanParameter as IParameter) ?? key.SelectedEnumParameter ?? key.SelectedDataParameter;
-            if (p != null && !p.Enabled) p.TrySet(p.Value);
         }
 
         /// <summary>Answers the question an alert key asked: OK runs the key, Cancel drops it.</summary>

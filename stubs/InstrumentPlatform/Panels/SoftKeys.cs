@@ -160,6 +160,9 @@ namespace Agilent.SA.Application
 
         public bool IsEnabled { get { return Enabled && (Bound == null || Bound.Enabled); } }
 
+        /// <summary>The parameter the key sets, when it is the one that keeps the key disabled.</summary>
+        internal IParameter DisabledParameter { get { return Bound != null && !Bound.Enabled ? Bound : null; } }
+
         public virtual bool IsSelected
         {
             get { return KeyState == SoftKeyStates.SelectedEnabled || KeyState == SoftKeyStates.DynamicSelected || (Panel != null && Panel.IsSelectedInGroup(this)); }
