@@ -66,9 +66,6 @@ namespace Common.DR
             if (externalObj is IDataObject d) d.ValueChanged += OnChanged;
             else if (externalObj is IParameterArray a) a.ValueChanged += OnChanged;
         }
-
-        public DataObjDepInfo(object externalObj, IDataDictionary data, Type[] superiors)
-            : this(externalObj, data, superiors.Select(t => t.Name).ToArray(), null) { }
     }
 
     /// <summary>Stands for one parameter (or parameter array) that others depend on.</summary>
