@@ -59,6 +59,7 @@ namespace Agilent.SA.EMIReceiver.Tests
                 Assert.Equal(scans, Meas(host, "FSCan").MeasurementCount);
                 host.Run(":INIT:FSC");
                 Assert.Equal("FSCan", host.Answer(":CONF?"));
+                Assert.Equal(scans + 1, Meas(host, "FSCan").MeasurementCount);
                 scans = Meas(host, "FSCan").MeasurementCount;
                 host.Run(":INIT:FSC:CLE");
                 Assert.Equal(scans + 1, Meas(host, "FSCan").MeasurementCount);
@@ -111,12 +112,15 @@ namespace Agilent.SA.EMIReceiver.Tests
             }
         }
 
-        [Fact]
-        public void SingleContinuousAndRestartKeys()
+        [Theory]
+        [InlineData("FSCan")]
+        [InlineData("SCHart")]
+        [InlineData("DANalyzer")]
+        public void SingleContinuousAndRestartKeys(string name)
         {
-            using (var host = Host.Start())
+            using (var host = Host.Start("--meas", name))
             {
-                MeasurementBase scan = Meas(host, "FSCan");
+                MeasurementBase scan = Meas(host, name);
                 host.Run("!Single");
                 Assert.Equal(RunState.Stopped, scan.State);
                 int count = scan.MeasurementCount;

@@ -29,5 +29,15 @@ namespace Agilent.SA.EMIReceiver.Tests
                 Assert.Equal(KeyState.Permanent_OFF, ((IDataObject)host.App.DataDictionary["TraceAnnotSupport"]).Value);
             }
         }
+
+        [Fact]
+        public void FirstMeasurementShownTakesItsAnnotation()
+        {
+            using (var host = Host.Start("--meas", "SCHart"))
+            {
+                Assert.IsType<StripChartViewContainer>(host.View.CurrentView);
+                Assert.Equal(KeyState.Permanent_ON, ((IDataObject)host.App.DataDictionary["TraceAnnotSupport"]).Value);
+            }
+        }
     }
 }

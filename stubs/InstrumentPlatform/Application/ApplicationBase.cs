@@ -90,7 +90,6 @@ namespace Agilent.SA.Application
                 bool swapped = value != _current;
                 _current = value;
                 if (swapped) MeasurementSwappedEvent?.Invoke(this, EventArgs.Empty);
-                value.AbortAndRestart(true);
             }
         }
 
@@ -240,7 +239,7 @@ namespace Agilent.SA.Application
         {
             var file = (Hashtable)Read(path);
             IMeasurement saved = GetMeasurement(file[MeasurementKey] as string ?? "");
-            if (saved != null && saved != CurrentMeasurement) CurrentMeasurement = saved;
+            if (saved != null && saved != CurrentMeasurement) { CurrentMeasurement = saved; saved.AbortAndRestart(true); }
             RecallState(_dictionary, file);
         }
 

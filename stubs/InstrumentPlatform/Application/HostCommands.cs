@@ -76,7 +76,7 @@ namespace Agilent.SA.Application
             foreach (IMeasurement m in app.AllMeasurements)
             {
                 IMeasurement meas = m;
-                Command(tree, ":CONFigure:" + m.ScpiName, () => app.CurrentMeasurement = meas);
+                Command(tree, ":CONFigure:" + m.ScpiName, () => { app.CurrentMeasurement = meas; meas.AbortAndRestart(true); });
             }
             Query(tree, ":CONFigure", () => app.CurrentMeasurement.ScpiName);
             Command(tree, ":INITiate:RESTart", app.RestartMeas);

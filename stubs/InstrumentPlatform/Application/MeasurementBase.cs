@@ -104,6 +104,13 @@ namespace Agilent.SA.Application
 
         public void WaitMeasureDone() { }
 
+        /// <summary>The Single and Cont keys: the other mode is taken, the same mode measures anew.</summary>
+        public void SingleOrCont(bool continuous)
+        {
+            if (Continuous.Value == continuous) AbortAndRestart(true);
+            else Continuous.Value = continuous;
+        }
+
         private void OnContinuousChanged()
         {
             if (Continuous.Value && State == RunState.Stopped && ParentApplication.CurrentMeasurement == this) Restart();

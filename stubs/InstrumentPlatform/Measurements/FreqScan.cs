@@ -153,17 +153,8 @@ namespace Agilent.SA.Measurements.FrequencyScan
         public void HandleResumeScpi() { Resume(); }
         public void UIAbortAndRestart(bool restart) { AbortAndRestart(restart); }
 
-        public void ContMeas()
-        {
-            if (Continuous.Value) AbortAndRestart(true);
-            else Continuous.Value = true;
-        }
-
-        public void SingleMeas()
-        {
-            if (Continuous.Value) Continuous.Value = false;
-            else AbortAndRestart(true);
-        }
+        public void ContMeas() { SingleOrCont(true); }
+        public void SingleMeas() { SingleOrCont(false); }
 
         public void ResetContinuousMode() { _savedContinuous = Continuous.Value; Continuous.Value = false; }
         public void UndoContinuousMode() { Continuous.Value = _savedContinuous; }

@@ -118,7 +118,7 @@ namespace Agilent.SA.Measurements.StripChart
         public void DoRestart() { AbortAndRestart(true); }
         public void DoStop() { Abort(); }
         public void UiAbortAndRestart() { AbortAndRestart(true); }
-        public void HandleContinuousModeChange(bool continuous) { Continuous.Value = continuous; }
+        public void HandleContinuousModeChange(bool continuous) { SingleOrCont(continuous); }
         public bool QueryContinuousModeChange() { return Continuous.Value; }
     }
 
@@ -217,7 +217,11 @@ namespace Agilent.SA.Measurements.DisturbanceAnalyzer
         public void SCPIAbortAndRestart() { AbortAndRestart(true); }
         public void UiAbortAndRestart() { AbortAndRestart(true); }
         public void PostPreset() { ClearTraces(); }
-        public void HandleContinuousModeChange(bool continuous, bool fromRemote) { Continuous.Value = continuous; }
+        public void HandleContinuousModeChange(bool continuous, bool fromRemote)
+        {
+            if (fromRemote) Continuous.Value = continuous;
+            else SingleOrCont(continuous);
+        }
     }
 
     public class DanViewContainer : MeasurementViewContainer { public DanViewContainer(IMeasurement m) : base(m) { } }

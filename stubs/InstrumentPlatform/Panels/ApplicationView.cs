@@ -41,7 +41,7 @@ namespace Agilent.SA.Application
         public virtual int RestartHelpContext { get { return 1003; } }
 
         /// <summary>Makes the view container of the given type for the measurement; the current
-        /// measurement's becomes the one shown.</summary>
+        /// measurement's becomes the one shown, as on a swap.</summary>
         protected void AddView(IMeasurement measurement, Type viewType, object unused)
         {
             var view = (Control)Activator.CreateInstance(viewType, measurement);
@@ -49,7 +49,7 @@ namespace Agilent.SA.Application
             view.Visible = false;
             Controls.Add(view);
             _views[measurement] = view;
-            if (measurement == _application.CurrentMeasurement) Show(view);
+            if (measurement == _application.CurrentMeasurement) SwapMeasurementDisplays();
         }
 
         private void Show(Control view)
