@@ -96,11 +96,23 @@ namespace Agilent.SA.EMIReceiver.Tests
         }
 
         [Fact]
-        public void AdjustablePeakHoldResetsTheMaximumAndMaxKeepsIt()
+        public void InfinitePeakHoldKeepsTheMaximumUntilResetOrANewFrequencyAndAdjustableResetsIt()
         {
             using (var host = Host.Start())
             {
-                host.Run(":SENS:MET:PHOL:TYPE MAX");
+                host.Run(":SENS:MET:PHOL:ADJ 0.5");
+                host.Run(":SENS:MET:PHOL:TYPE INF");
+                host.Platform.Database["SignalLevel"] = -20.0;
+                host.Run(":INIT");
+                host.Platform.Database["SignalLevel"] = -40.0;
+                host.Run(":INIT");
+                Thread.Sleep(1500);
+                Assert.StartsWith("86.99", host.Answer(":CALC:MET:POW:PEAK?"));
+                host.Run(":FREQ:CENT 500e6");
+                Assert.StartsWith("86.99", host.Answer(":CALC:MET:POW:PEAK?"));
+                host.Run(":SENS:MET:PHOL:RES:FREQ ON");
+                host.Run(":FREQ:CENT 1e9");
+                Assert.StartsWith("66.99", host.Answer(":CALC:MET:POW:PEAK?"));
                 host.Platform.Database["SignalLevel"] = -20.0;
                 host.Run(":INIT");
                 host.Platform.Database["SignalLevel"] = -40.0;
@@ -113,7 +125,6 @@ namespace Agilent.SA.EMIReceiver.Tests
                 host.Platform.Database["SignalLevel"] = -40.0;
                 host.Run(":INIT");
                 Assert.StartsWith("86.99", host.Answer(":CALC:MET:POW:PEAK?"));
-                host.Run(":SENS:MET:PHOL:ADJ 0.5");
                 host.Run(":SENS:MET:PHOL:TYPE ADJ");
                 Thread.Sleep(1500);
                 Assert.StartsWith("66.99", host.Answer(":CALC:MET:POW:PEAK?"));

@@ -68,16 +68,19 @@ namespace Agilent.SA.EMIReceiver.Tests
         }
 
         [Fact]
-        public void RestoreModeDefaultsAsksFirst()
+        public void PresetTakesThePresetToStandardAndRestoreModeDefaultsAsksFirst()
         {
             using (var host = Host.Start())
             {
+                host.Lines(":EMC:STAN:PRES NONE", ":EMC:STAN MIL", ":SYST:PRES");
+                Assert.Equal("NONE", host.Answer(":EMC:STAN?"));
                 host.Lines(":EMC:STAN MIL", ":DIAG:IDN:MOD ESU", "!Mode Setup", "!More");
                 Assert.Contains("? Restore all settings of this mode to their defaults? (!OK / !Cancel)", host.Run("!Restore Mode Defaults"));
                 host.Run("!Cancel");
                 Assert.Equal("MIL", host.Answer(":EMC:STAN?"));
                 host.Lines("!Restore Mode Defaults", "!OK");
                 Assert.Equal("CISP", host.Answer(":EMC:STAN?"));
+                Assert.Equal("CISP", host.Answer(":EMC:STAN:PRES?"));
                 Assert.Equal("OFF", host.Answer(":DIAG:IDN:MOD?"));
             }
         }
@@ -92,6 +95,8 @@ namespace Agilent.SA.EMIReceiver.Tests
                 Assert.Equal(new[] { 32042, 32043, 32044 }, panel.Keys.Select(k => k.HelpContext));
                 Assert.Contains("  1 Global EMC Std | On", host.Run("!Global EMC Std"));
                 Assert.Contains("  1 Global EMC Std | Off", host.Run("!Restore Defaults"));
+                host.Lines(":SYST:PRES", "!Mode Setup", "!Global Settings");
+                Assert.Contains("  1 Global EMC Std | On", host.Run("!Global EMC Std"));
             }
         }
     }

@@ -28,8 +28,11 @@ namespace Agilent.SA.Application
             foreach (string key in new[] { "Center Frequency UI", "Start Frequency", "Stop Frequency" })
                 d.Add(key, NewFrequency(key, p));
             d.Add("Input Coupling", new EnumParameter<InputCoupling>(true) { Key = "Input Coupling", DefaultValue = InputCoupling.DC, Value = InputCoupling.DC });
-            foreach (string key in new[] { "DisplayEnable", "GlobalCenterFrequencySupported", "GlobalEMCStandardSupported", "Global Center Frequency", "Global EMC Standard", "EMIPreselectorState" })
+            foreach (string key in new[] { "DisplayEnable", "Global Center Frequency", "Global EMC Standard", "EMIPreselectorState" })
                 d.Add(key, new BooleanParameter { Key = key, DefaultValue = key == "DisplayEnable", Value = key == "DisplayEnable" });
+            // What a mode declares supported stays so through a preset.
+            foreach (string key in new[] { "GlobalCenterFrequencySupported", "GlobalEMCStandardSupported" })
+                d.Add(key, new BooleanParameter { Key = key, SaveRecallType = SaveRecallType.None });
             d.Add("Preselector Adjust", new FrequencyParameter { Key = "Preselector Adjust", MinValue = -1e9, MaxValue = 1e9 });
             d.Add("TraceAnnotSupport", new EnumParameter<KeyState>(true) { Key = "TraceAnnotSupport" });
             d.Add("NoiseCorrections", new OnOffParameter { Key = "NoiseCorrections" });

@@ -70,12 +70,16 @@ namespace Agilent.SA.Measurements
         }
 
         /// <summary>Meters that follow the receiver while this measurement is current: a meter
-        /// switched on, or a new centre frequency, is read at once.</summary>
+        /// switched on, or a new centre frequency, is read at once; at a new centre frequency the
+        /// peaks start afresh when the meters are set to reset on a frequency change.</summary>
         protected void KeepMetersLive()
         {
-            EventHandler read = (s, e) => { if (ParentApplication.CurrentMeasurement == this) ReadMeters(); };
-            ((IParameterArray)ParentApplication.DataDictionary[Names.BargraphState]).ValueChanged += read;
-            DataDictionary.SafeGet<IFrequencyParameter>("Center Frequency UI").ValueChanged += read;
+            IDataDictionary d = ParentApplication.DataDictionary;
+            ((IParameterArray)d[Names.BargraphState]).ValueChanged += (s, e) => { if (ParentApplication.CurrentMeasurement == this) ReadMeters(); };
+            DataDictionary.SafeGet<IFrequencyParameter>("Center Frequency UI").ValueChanged += (s, e) =>
+            {
+                if (ParentApplication.CurrentMeasurement == this) ReadMeters(d.SafeGet<IBooleanParameter>(Names.ResetMaxHoldOnFreqChange)?.Value == true);
+            };
         }
 
         public MarkerDataHandler MarkerDataHandler { get; }
@@ -120,8 +124,9 @@ namespace Agilent.SA.Measurements
             return t[best];
         }
 
-        /// <summary>Reads the meters that are on: the receiver's level at the centre frequency.</summary>
-        protected void ReadMeters()
+        /// <summary>Reads the meters that are on: the receiver's level at the centre frequency, and
+        /// the peak held since the last reset (or from this reading on when fresh).</summary>
+        protected void ReadMeters(bool fresh = false)
         {
             IDataDictionary d = ParentApplication.DataDictionary;
             var state = d.SafeGet<IBooleanParameterArray>(Names.BargraphState);
@@ -136,7 +141,7 @@ namespace Agilent.SA.Measurements
             {
                 current[i].Value = state[i].Value ? reading : double.NaN;
                 bar[i].Value = current[i].Value;
-                if (!state[i].Value || !(double.IsNaN(max[i].Value) || reading > max[i].Value)) continue;
+                if (!state[i].Value || !(fresh || double.IsNaN(max[i].Value) || reading > max[i].Value)) continue;
                 max[i].Value = reading;
                 maxBar[i].Value = reading;
                 maxFreq[i].Value = CenterFrequency;

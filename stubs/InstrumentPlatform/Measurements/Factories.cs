@@ -69,9 +69,12 @@ namespace Agilent.SA.Measurements
 
     public static class NoiseReducStateFactory
     {
+        /// <summary>The state is the platform's own noise correction setting.</summary>
         public static IOnOffParameter CreateNfeState(bool on)
         {
-            return new OnOffParameter { Key = "Noise Floor Extension State", Value = on ? OnOffValue.On : OnOffValue.Off };
+            var state = Platform.Current.Application.DataDictionary.SafeGet<IOnOffParameter>("NoiseCorrections");
+            state.Value = on ? OnOffValue.On : OnOffValue.Off;
+            return state;
         }
 
         public static void AddNfeScpi(ScpiExtender scpiExtender, IOnOffParameter state, object unused)

@@ -159,8 +159,11 @@ namespace Agilent.SA.Measurements.FrequencyScan
         public void ResetContinuousMode() { _savedContinuous = Continuous.Value; Continuous.Value = false; }
         public void UndoContinuousMode() { Continuous.Value = _savedContinuous; }
 
+        /// <summary>After a preset the markers are off and the EMC standard is its Preset To choice.</summary>
         public void PostPreset()
         {
+            IDataDictionary d = ParentApplication.DataDictionary;
+            d.SafeGet<IEnumParameter>(Names.EmcStandard).Value = d.SafeGet<IEnumParameter>(Names.EmcStandardPresetTo).Value;
             for (int n = 1; n <= 4; n++) { MarkerDataHandler.Get(n, false).On = false; MarkerDataHandler.Get(n, true).On = false; }
         }
 

@@ -71,7 +71,7 @@ namespace Agilent.SA.Types
     {
         [ScpiName("ADJustable")] Adjustable,
         [ScpiName("INFinite")] Infinite,
-        [ScpiName("MAX")] Max,
+        [ScpiName("MAX")] Max = Infinite,
         [ScpiName("PRESet")] Preset,
     }
 
