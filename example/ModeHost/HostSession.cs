@@ -103,9 +103,9 @@ namespace ModeHost
         {
             switch (key.ToUpperInvariant())
             {
-                case "MODE SETUP": View.PressModeSetup(); break;
-                case "SAVE": View.ShowSave(); break;
-                case "RECALL": View.ShowRecall(); break;
+                case "MODE SETUP": Menu.PressFrontPanel(View.PressModeSetup); break;
+                case "SAVE": Menu.PressFrontPanel(View.ShowSave); break;
+                case "RECALL": Menu.PressFrontPanel(View.ShowRecall); break;
                 case "RESTART": App.RestartMeas(); break;
                 case "SINGLE": App.SingleMeas(); break;
                 case "CONT": App.ContMeas(); break;

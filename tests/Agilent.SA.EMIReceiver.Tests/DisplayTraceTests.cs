@@ -71,6 +71,8 @@ namespace Agilent.SA.EMIReceiver.Tests
             using (var host = Host.Start("--set", "SpanMax=5e9"))
             {
                 Assert.Equal("970000000", host.Answer(":FREQ:SPAN?"));
+                host.Run(":FREQ:SPAN 200e6");
+                Assert.Equal("200000000", host.Answer(":FREQ:SPAN?"));
                 host.Run(":FREQ:SPAN 10e6");
                 Assert.Equal("995000000", host.Answer(":FREQ:STAR?"));
                 host.Run(":CONF:MON");

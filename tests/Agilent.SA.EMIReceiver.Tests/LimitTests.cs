@@ -61,6 +61,9 @@ namespace Agilent.SA.EMIReceiver.Tests
                 Assert.Equal("40", host.Answer(":CALC:LLIN6:UPP?"));
                 host.Run(":CALC:FSC:LLIN6:OFFS:UPD");
                 Assert.Equal("40", host.Answer(":CALC:FSC:LLIN6:UPP?"));
+                foreach (string line in new[] { ":CALC:LLIN7:UPP 1", ":CALC:FSC:LLIN7:DESC?", ":CALC:LLIN7:OFFS:UPD", ":CALC:LLIN9:OFFS:Y 3" })
+                    Assert.Equal(new[] { "ERROR -114,\"Header suffix out of range\"" }, host.Run(line));
+                Assert.Equal("-10", host.Answer(":CALC:LLIN6:OFFS:Y?"));
             }
         }
 

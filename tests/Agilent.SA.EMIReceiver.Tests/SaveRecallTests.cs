@@ -34,8 +34,9 @@ namespace Agilent.SA.EMIReceiver.Tests
         {
             using (var host = Host.Start())
             {
+                host.Run("!Save");
                 host.Run(":CONF:" + conf);
-                var menu = host.Run("!Save");
+                var menu = host.Menu.Render();
                 Assert.Contains(data, menu);
                 Assert.Contains(trace, menu);
                 host.Run("!Data");
@@ -59,6 +60,18 @@ namespace Agilent.SA.EMIReceiver.Tests
                 Assert.Contains(data, menu);
                 Assert.Contains(conf == "DAN" ? "  1 Trace" : "  1 Trace [disabled]", menu);
                 Assert.Equal("== Import Data ==", host.Run("!Data")[0]);
+            }
+        }
+
+        [Fact]
+        public void RecallMenuIsBuiltAgainWhenTheRecalledStateSwitchesTheMeasurement()
+        {
+            using (var host = Host.Start())
+            {
+                host.Lines(":CONF:SCH", "!Save", "!State", ":CONF:FSC", "!Recall");
+                Assert.DoesNotContain(host.Lines("!State", "!Back"), l => l.StartsWith("ERROR"));
+                Assert.Equal("SCHart", host.Answer(":CONF?"));
+                Assert.Contains("  2 Data | Amptd Corr 1", host.Menu.Render());
             }
         }
     }

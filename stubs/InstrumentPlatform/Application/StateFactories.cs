@@ -77,7 +77,9 @@ namespace Agilent.SA.Application
                 get
                 {
                     object s = Setting;
-                    return s is IParameterArray a ? a.Element(Math.Min(Suffix, a.Size) - 1) : (IParameter)s;
+                    if (!(s is IParameterArray a)) return (IParameter)s;
+                    if (Suffix > a.Size) throw new ScpiException(-114, "Header suffix out of range");
+                    return a.Element(Suffix - 1);
                 }
             }
 

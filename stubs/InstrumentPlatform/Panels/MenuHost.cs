@@ -18,12 +18,26 @@ namespace InstrumentPlatform
         private readonly List<SoftPanelInfo> _stack = new List<SoftPanelInfo>();
         private int _page;
         private AlertGreenSoftKeyInfo _question;
+        private Action _frontPanelKey;
 
-        public MenuHost() { Current = this; }
+        /// <summary>After a measurement switch the menu shown is built again, for the new
+        /// measurement, by the front-panel key that opened it.</summary>
+        public MenuHost()
+        {
+            Current = this;
+            Platform.Current.Application.MeasurementSwappedEvent += (s, e) => { if (Panel != null) _frontPanelKey?.Invoke(); };
+        }
 
         public static MenuHost Current { get; private set; }
         public SoftPanelInfo Panel { get { return _stack.LastOrDefault(); } }
         public string Question { get { return _question?.MsgBoxMessage; } }
+
+        /// <summary>A front-panel key that opens a menu (Mode Setup, Save, Recall).</summary>
+        public void PressFrontPanel(Action key)
+        {
+            _frontPanelKey = key;
+            key();
+        }
 
         /// <summary>Opens the panel from a front-panel key: the menus shown before are closed.</summary>
         public void Show(SoftPanelActivationInfo info)

@@ -47,7 +47,10 @@ namespace Keysight.Ccl.Api.UI
             {
                 if (double.IsNaN(value)) return "NaN";
                 if (double.IsInfinity(value)) return value > 0 ? "9.9E+37" : "-9.9E+37";
-                double rounded = _fixed ? Math.Round(value, Math.Min(_digits, 15)) : double.Parse(value.ToString("E" + Math.Max(0, _digits - 1), CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+                // A value whose 53 bits hold fewer than n decimals is taken as it is: rounding it
+                // could only move it off its own value.
+                bool coarse = Math.Abs(value) * Math.Pow(10, Math.Min(_digits, 15)) >= 9007199254740992;
+                double rounded = _fixed ? (coarse ? value : Math.Round(value, Math.Min(_digits, 15))) : double.Parse(value.ToString("E" + Math.Max(0, _digits - 1), CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                 return rounded.ToString("R", CultureInfo.InvariantCulture);
             }
         }

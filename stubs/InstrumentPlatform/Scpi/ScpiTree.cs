@@ -189,10 +189,12 @@ namespace Keysight.Ccl.Api.UI.Scpi
             foreach (ScpiPath.Segment s in segments)
             {
                 ScpiNode child = node.FindChild(s.Name) ?? node.AddChild(new ScpiNode(s.Optional ? "[" + s.Name + "]" : s.Name));
+                // "<>" takes the range that the node's numbered paths give it.
                 if (s.SuffixMax.HasValue)
                 {
-                    if (child.NumericSuffix == null) child.NumericSuffix = new NumericSuffixDataElement(Math.Max(1, s.SuffixMax.Value));
-                    else child.NumericSuffix.Max = Math.Max(child.NumericSuffix.Max, s.SuffixMax.Value);
+                    int max = s.SuffixMax.Value;
+                    if (child.NumericSuffix == null) child.NumericSuffix = new NumericSuffixDataElement(Math.Max(1, max));
+                    else if (max != 999) child.NumericSuffix.Max = child.NumericSuffix.Max == 999 ? max : Math.Max(child.NumericSuffix.Max, max);
                 }
                 node = child;
             }
