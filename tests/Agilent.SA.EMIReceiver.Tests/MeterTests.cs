@@ -95,6 +95,16 @@ namespace Agilent.SA.EMIReceiver.Tests
             }
         }
 
+        /// <summary>Two scans: the signal at -20 dBm, then at -40 dBm.</summary>
+        private static void ScanHighThenLow(ModeHost.HostSession host)
+        {
+            foreach (double level in new[] { -20.0, -40.0 })
+            {
+                host.Platform.Database["SignalLevel"] = level;
+                host.Run(":INIT");
+            }
+        }
+
         [Fact]
         public void InfinitePeakHoldKeepsTheMaximumUntilResetOrANewFrequencyAndAdjustableResetsIt()
         {
@@ -102,10 +112,7 @@ namespace Agilent.SA.EMIReceiver.Tests
             {
                 host.Run(":SENS:MET:PHOL:ADJ 0.5");
                 host.Run(":SENS:MET:PHOL:TYPE INF");
-                host.Platform.Database["SignalLevel"] = -20.0;
-                host.Run(":INIT");
-                host.Platform.Database["SignalLevel"] = -40.0;
-                host.Run(":INIT");
+                ScanHighThenLow(host);
                 Thread.Sleep(1500);
                 Assert.StartsWith("86.99", host.Answer(":CALC:MET:POW:PEAK?"));
                 host.Run(":FREQ:CENT 500e6");
@@ -113,17 +120,11 @@ namespace Agilent.SA.EMIReceiver.Tests
                 host.Run(":SENS:MET:PHOL:RES:FREQ ON");
                 host.Run(":FREQ:CENT 1e9");
                 Assert.StartsWith("66.99", host.Answer(":CALC:MET:POW:PEAK?"));
-                host.Platform.Database["SignalLevel"] = -20.0;
-                host.Run(":INIT");
-                host.Platform.Database["SignalLevel"] = -40.0;
-                host.Run(":INIT");
+                ScanHighThenLow(host);
                 Assert.StartsWith("86.99", host.Answer(":CALC:MET:POW:PEAK?"));
                 host.Run(":SENS:MET:PHOL:RES");
                 Assert.StartsWith("66.99", host.Answer(":CALC:MET:POW:PEAK?"));
-                host.Platform.Database["SignalLevel"] = -20.0;
-                host.Run(":INIT");
-                host.Platform.Database["SignalLevel"] = -40.0;
-                host.Run(":INIT");
+                ScanHighThenLow(host);
                 Assert.StartsWith("86.99", host.Answer(":CALC:MET:POW:PEAK?"));
                 host.Run(":SENS:MET:PHOL:TYPE ADJ");
                 Thread.Sleep(1500);
