@@ -81,6 +81,8 @@ namespace Agilent.SA.Application
         /// <summary>The current measurement's continuous-mode setting.</summary>
         public IBooleanParameter ContinuousMode { get { return ((MeasurementBase)CurrentMeasurement).Continuous; } }
 
+        /// <summary>Making a measurement current starts nothing: the host's selection of a
+        /// measurement (:CONFigure, a recalled state) or the initiate that asks for it does.</summary>
         public virtual IMeasurement CurrentMeasurement
         {
             get { return _current; }
