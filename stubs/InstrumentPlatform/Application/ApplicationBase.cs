@@ -151,17 +151,8 @@ namespace Agilent.SA.Application
         protected virtual void DoPause() { CurrentMeasurement.Pause(); }
         protected virtual void DoResume() { CurrentMeasurement.Resume(); }
 
-        public virtual void ContMeas()
-        {
-            if (ContinuousMode.Value) CurrentMeasurement.AbortAndRestart(true);
-            else ContinuousMode.Value = true;
-        }
-
-        public virtual void SingleMeas()
-        {
-            if (ContinuousMode.Value) ContinuousMode.Value = false;
-            else CurrentMeasurement.AbortAndRestart(true);
-        }
+        public virtual void ContMeas() { ((MeasurementBase)CurrentMeasurement).SingleOrCont(true); }
+        public virtual void SingleMeas() { ((MeasurementBase)CurrentMeasurement).SingleOrCont(false); }
 
         protected void InitRestart(OverlappedOperationEvent overlappedOperationEvent)
         {

@@ -49,8 +49,9 @@ namespace Keysight.Ccl.Api.UI
                 if (double.IsInfinity(value)) return value > 0 ? "9.9E+37" : "-9.9E+37";
                 // A value whose 53 bits hold fewer than n decimals is taken as it is: rounding it
                 // could only move it off its own value.
-                bool coarse = Math.Abs(value) * Math.Pow(10, Math.Min(_digits, 15)) >= 9007199254740992;
-                double rounded = _fixed ? (coarse ? value : Math.Round(value, Math.Min(_digits, 15))) : double.Parse(value.ToString("E" + Math.Max(0, _digits - 1), CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
+                int decimals = Math.Min(_digits, 15);
+                bool coarse = Math.Abs(value) * Math.Pow(10, decimals) >= 9007199254740992;
+                double rounded = _fixed ? (coarse ? value : Math.Round(value, decimals)) : double.Parse(value.ToString("E" + Math.Max(0, _digits - 1), CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
                 return rounded.ToString("R", CultureInfo.InvariantCulture);
             }
         }
