@@ -91,8 +91,8 @@ namespace Agilent.SA.EMIReceiver
             OneOfNInfoList m_oneOfNSelectionKeys = new OneOfNInfoList(new IOneOfNSelectionInfo[] { m_peak, m_quasiPeak, m_emiAvg, m_rmsAvg, m_avg, m_negPeak });
             IEnumParameterArray m_enumDetectorArray = _dataDictionary.SafeGet<IEnumParameterArray>(Names.BargraphDetector);
             // SelectedBargraph is one-based, so meter 1 binds element 0 of the detector array; a
-            // value of 0 or past the array end would fail here. The binding is fixed once, at
-            // construction.
+            // value of 0 or past the array end would fail here. OnActiveContext binds the keys
+            // again to the meter now selected.
             m_oneOfNSelectionKeys.BindParameter = m_enumDetectorArray[m_selectedMeter.Value - 1];
             OneOfNInfoListCollection.Add(m_oneOfNSelectionKeys);
 
@@ -118,6 +118,7 @@ namespace Agilent.SA.EMIReceiver
 		private void OnActiveContext(object sender, EventArgs e)
 		{
             IEnumParameterArray m_enumDetectorArray = _dataDictionary.SafeGet<IEnumParameterArray>(Names.BargraphDetector);
+            OneOfNInfoListCollection[0].BindParameter = m_enumDetectorArray[m_selectedMeter.Value - 1];
 
 			// Each key is first re-enabled unless it holds the meter's current detector, then
 			// greyed below if the detector is not allowed, so a key disabled for an earlier meter

@@ -2928,7 +2928,7 @@ namespace Agilent.SA.EMIReceiver
                 var demodParam = m_freqScanMeasurement.DataDictionary.SafeGet<IEnumParameter>("DemodType");
                 demodParam.Value = demodType;
             }
-            else
+            else if (CurrentMeasurement == m_IFSpectrumMeasurement)
             {
                 var demodParam = m_IFSpectrumMeasurement.DataDictionary.SafeGet<IEnumParameter>("DemodType");
                 demodParam.Value = demodType;
@@ -2942,10 +2942,11 @@ namespace Agilent.SA.EMIReceiver
             {
                 return (DemodType)m_freqScanMeasurement.DataDictionary.SafeGet<IEnumParameter>("DemodType").Value;
             }
-            else
+            else if (CurrentMeasurement == m_IFSpectrumMeasurement)
             {
                 return (DemodType)m_IFSpectrumMeasurement.DataDictionary.SafeGet<IEnumParameter>("DemodType").Value;
             }
+            return DemodType.Off;
         }
 
         // Trace Data

@@ -111,9 +111,9 @@ namespace Agilent.SA.EMIReceiver
 				}
 				if(_pnCompensationInfo.SoftKey != null)
 				{
-					// The key follows the parameter's enabled state through the soft key's
+					// The key follows the parameter's enabled state through the parameter's
 					// EnabledChanged event.
-					_pnCompensationInfo.SoftKey.EnabledChanged += new EventHandler(OnPhaseNoiseOnOffChanged);
+					_pnCompensation.EnabledChanged += new EventHandler(OnPhaseNoiseOnOffChanged);
 
 					// update enabled status:
 					OnPhaseNoiseOnOffChanged(this, EventArgs.Empty);

@@ -213,10 +213,11 @@ namespace Agilent.SA.EMIReceiver
             IEnumParameter LISN_Type_Parameter = _dataDictionary.SafeGet<IEnumParameter>("LISNType");
             if (selKey != null && LISN_Type_Parameter != null)
             {
-                if (selKey == ((ISoftKeyInfo)m_esh2z5).SoftKey)
+                if (selKey == ((ISoftKeyInfo)m_esh2z5).SoftKey && (Agilent.SA.Types.LISNType)LISN_Type_Parameter.Value != Agilent.SA.Types.LISNType.ESH2_Z5_BiconicalEMC54704)
                 {
                     // Writing LISNType raises AfterValueChanged, which runs OnLISNTypeChanged and
-                    // moves the selected highlight.
+                    // moves the selected highlight. The biconical variant, already shown on this
+                    // key, is kept.
                     LISN_Type_Parameter.Value = Agilent.SA.Types.LISNType.ESH2_Z5;
                 }
                 if (selKey == ((ISoftKeyInfo)m_env216).SoftKey)

@@ -64,35 +64,34 @@ namespace Agilent.SA.EMIReceiver
                     switch ((Detector)barGrDet[i].Value)
                     {
                         case Detector.Cispr:
-                            // The comma goes in whenever the slot index is not zero, not when
-                            // something was already written; if slot 0 is off, the list starts
-                            // with a comma, e.g. ",POS,QPE".
-                            if (i != 0)
+                            // The comma goes in once something was already written, so a
+                            // list with slot 0 off starts with its first detector, e.g. "POS,QPE".
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("CAV");
                             break;
                         case Detector.Positive:
-                            if (i != 0)
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("POS");
                             break;
                         case Detector.Negative:
-                            if (i != 0)
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("NEG");
                             break;
                         case Detector.AverageVideo:
-                            if (i != 0)
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("AVER");
                             break;
                         case Detector.QuasiPeak:
-                            if (i != 0)
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("QPE");
                             break;
                         case Detector.RmsVideoLinear:
-                            if (i != 0)
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("CRMS");
                             break;
@@ -120,32 +119,32 @@ namespace Agilent.SA.EMIReceiver
                     switch ((Detector)barGrDet[i].Value)
                     {
                         case Detector.Cispr:
-                            if (i != 0)
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("CAV");
                             break;
                         case Detector.Positive:
-                            if (i != 0)
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("POS");
                             break;
                         case Detector.Negative:
-                            if (i != 0)
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("NEG");
                             break;
                         case Detector.AverageVideo:
-                            if (i != 0)
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("AVER");
                             break;
                         case Detector.QuasiPeak:
-                            if (i != 0)
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("QPE");
                             break;
                         case Detector.RmsVideoLinear:
-                            if (i != 0)
+                            if (sb.Length != 0)
                                 sb.Append(",");
                             sb.Append("CRMS");
                             break;

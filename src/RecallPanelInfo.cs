@@ -427,10 +427,8 @@ namespace Agilent.SA.EMIReceiver
                             case enumEmiDataFileType.AmptCorr:
                                 {
                                     baseText = SoftpanelResources.AmptdCorr;
-                                    // ToString is called on the parameter object itself, not on
-                                    // its value. The label therefore depends on how IIntParameter
-                                    // formats itself, and a null result from SafeGet throws.
-                                    num = _dataDictionary.SafeGet<IIntParameter>("AmpcorSelected").ToString();
+                                    // A null result from SafeGet throws.
+                                    num = _dataDictionary.SafeGet<IIntParameter>("AmpcorSelected").Value.ToString();
                                     break;
                                 }
                             case enumEmiDataFileType.Limit:

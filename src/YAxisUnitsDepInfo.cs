@@ -186,9 +186,9 @@ namespace Agilent.SA.EMIReceiver
         private void RestoreYAxisUnit()
         {
             SetAllNonAntennaUnitsEnabled(true);
-            // Watt becomes the default again, which also makes every antenna unit disabled in the
+            // dBuV becomes the default again, which also makes every antenna unit disabled in the
             // next step.
-            _yaxisUnit.DefaultValue = AntennaAmplitudeUnit.Watt;
+            _yaxisUnit.DefaultValue = AntennaAmplitudeUnit.DecibelMicrovolt;
             _yaxisUnit.Value = _prevYaxisUnit.Value;
 
             DisableAntennaUnitExceptDefault(_noAntennaUnitMsg);

@@ -28,17 +28,24 @@ namespace Agilent.SA.EMIReceiver.Tests
         }
 
         [Fact]
-        public void DemodulationOfTheScanOrElseOfTheMonitor()
+        public void DemodulationOfTheScanAndOfTheMonitorOnly()
         {
             using (var host = Host.Start())
             {
                 host.Run(":DEM FM");
                 Assert.Equal("FM", host.Answer(":SENS:DEM?"));
                 host.Run(":CONF:SCH");
+                host.Run(":DEM AM");
+                Assert.Equal("OFF", host.Answer(":DEM?"));
+                host.Run(":CONF:MON");
                 Assert.Equal("OFF", host.Answer(":DEM?"));
                 host.Run(":DEM AM");
-                host.Run(":CONF:MON");
                 Assert.Equal("AM", host.Answer(":DEM?"));
+            }
+            using (var host = Host.Start("--set", "TdscFpga=false", "--meas", "SCHart"))
+            {
+                Assert.Empty(host.Run(":DEM FM"));
+                Assert.Equal("OFF", host.Answer(":DEM?"));
             }
         }
 

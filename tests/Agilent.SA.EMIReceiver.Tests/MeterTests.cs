@@ -169,7 +169,7 @@ namespace Agilent.SA.EMIReceiver.Tests
                 host.Run(":DET:REC AVER,QPE,POS");
                 Assert.Equal("AVER,QPE,POS", host.Answer(":DET:REC?"));
                 host.Run(":DET:REC OFF,CRMS,NEG");
-                Assert.Equal(",CRMS,NEG", host.Answer(":DET:REC?"));
+                Assert.Equal("CRMS,NEG", host.Answer(":DET:REC?"));
                 Assert.Equal("0", host.Answer(":DISP:MET1?"));
             }
         }
@@ -213,6 +213,8 @@ namespace Agilent.SA.EMIReceiver.Tests
                 Assert.Equal("1", host.Answer(":CALC:MET2:LIM:STAT?"));
                 host.Lines("!Use Limit Line", "!Limit 3");
                 Assert.Equal("LINE3", host.Answer(":CALC:MET2:LIM:ULL?"));
+                host.Lines("!Mode Setup", "!Meters Control", "!Meters", "!Detector", "*RST", "!Average");
+                Assert.Equal("AVER", host.Answer(":SENS:MET1:DET?"));
             }
         }
 

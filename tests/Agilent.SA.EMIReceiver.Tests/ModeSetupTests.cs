@@ -137,6 +137,9 @@ namespace Agilent.SA.EMIReceiver.Tests
                 Assert.Equal(true, Setting(host, "HighPassFilterMode").Value);
                 Assert.Contains("  2 Off [selected]", host.Lines("!Back", "!Off"));
                 Assert.Equal(LISNType.Off, Setting(host, "LISNType").Value);
+                Setting(host, "LISNType").Value = LISNType.ESH2_Z5_BiconicalEMC54704;
+                Assert.Equal("== ESH2-Z5 ==", host.Run("!ESH2-Z5")[0]);
+                Assert.Equal(LISNType.ESH2_Z5_BiconicalEMC54704, Setting(host, "LISNType").Value);
             }
         }
 

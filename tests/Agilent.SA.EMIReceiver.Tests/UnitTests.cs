@@ -76,6 +76,8 @@ namespace Agilent.SA.EMIReceiver.Tests
                 Assert.Equal("DBUA", host.Answer(":UNIT:POW?"));
                 host.Run(":CORR:CSET1 OFF");
                 Assert.Equal("DBUV", host.Answer(":UNIT:POW?"));
+                host.Run("*RST");
+                Assert.Equal("DBUV", host.Answer(":UNIT:POW?"));
             }
         }
     }
