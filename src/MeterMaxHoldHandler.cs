@@ -38,7 +38,7 @@ namespace Agilent.SA.EMIReceiver
             // or negative interval makes the Timer throw.
             m_timer.Interval = m_maxHoldTime.Value * 1000;
             // The timer starts stopped; it only runs after the hold type changes to a value other
-            // than Max.
+            // than Infinite.
             m_timer.Enabled = false;
 
             m_timer.Elapsed += OnTimerElapsed;
@@ -53,7 +53,7 @@ namespace Agilent.SA.EMIReceiver
 
         private void OnMaxHoldType_ValueChanged(object sender, EventArgs e)
         {
-            if ((MaxHoldTimeType)m_maxHoldType.Value == MaxHoldTimeType.Max)
+            if ((MaxHoldTimeType)m_maxHoldType.Value == MaxHoldTimeType.Infinite)
             {
                 m_timer.Enabled = false;
             }

@@ -71,7 +71,6 @@ namespace Agilent.SA.Types
     {
         [ScpiName("ADJustable")] Adjustable,
         [ScpiName("INFinite")] Infinite,
-        [ScpiName("MAX")] Max = Infinite,
         [ScpiName("PRESet")] Preset,
     }
 
