@@ -8,7 +8,7 @@ namespace Agilent.SA.EMIReceiver
 {
     /// <summary>
     /// Periodically resets the meter max-hold readings to the current detector levels unless the
-    /// hold type is Max.
+    /// hold type is Infinite.
     /// </summary>
     public class MeterMaxHoldHandler
     {
