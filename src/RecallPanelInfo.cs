@@ -558,9 +558,9 @@ namespace Agilent.SA.EMIReceiver
                 {
                     // Always display trace key for emi
                     this.m_traceBtn.Visible = true;
-                    // This switch uses Name, while the other methods use ScpiName. "DANalyzer" has
-                    // to match the measurement's Name for the key to be enabled.
-                    switch (app.CurrentMeasurement.Name)
+                    // Keys on ScpiName, as the other methods do; only the disturbance analyzer
+                    // enables the key.
+                    switch (app.CurrentMeasurement.ScpiName)
                     {
                         case "DANalyzer":
                             {
